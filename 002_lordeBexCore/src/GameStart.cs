@@ -14,8 +14,8 @@ namespace lordeBex.Core
 
 		public static ProcessStartInfo CreateStartInfo(GameMode mode, string gameDirectory)
 		{
-			// Any mode other than Online starts single player.
-			var executable = mode == GameMode.Online ? MultiplayerExe : SinglePlayerExe;
+			// Any mode other than Multiplayer starts single player.
+			var executable = mode == GameMode.Multiplayer ? MultiplayerExe : SinglePlayerExe;
 			return new ProcessStartInfo(Path.Combine(gameDirectory, executable), "")
 			{
 				WorkingDirectory = gameDirectory,

@@ -1,0 +1,11 @@
+namespace lordeBex.Ui
+{
+    internal enum MessageKind
+    {
+        Info,
+        Success,
+        Warning,
+        Error,
+        Question
+    }
+}

@@ -1,0 +1,9 @@
+namespace lordeBex.Ui
+{
+    internal enum NeonButtonStyle
+    {
+        Primary,
+        Secondary,
+        Ghost
+    }
+}
