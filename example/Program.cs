@@ -43,7 +43,7 @@ static class Program
 			{
 				game = GameStart.Start(GameMode.Multiplayer, gameDirectory, new Dictionary<string, string>());
 			}
-			catch (Exception ex) when (ex is Win32Exception || ex is FileNotFoundException || ex is InvalidOperationException)
+			catch (Win32Exception ex)
 			{
 				MessageDialog.Show(form, "The game can't be started", ex.Message, MessageKind.Error);
 				return;

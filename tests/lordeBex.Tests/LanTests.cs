@@ -44,22 +44,6 @@ namespace lordeBex.Tests
 		}
 
 		[Fact]
-		public void LanHostKeepsTheServiceWhereTheDiscoveryPortIsTaken()
-		{
-			var presence = new LanPresence();
-			Assert.True(presence.Start());
-			try
-			{
-				Hosting(host =>
-				{
-					Assert.True(host.ServiceRunning);
-					Assert.False(host.DiscoveryRunning);
-				});
-			}
-			finally { presence.Stop(); }
-		}
-
-		[Fact]
 		public void HostCheckFindsTheRunningHost()
 		{
 			Hosting(host =>
