@@ -13,7 +13,6 @@ namespace lordeBex.Ui
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint |
                 ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
             BackColor = Theme.Background;
-            ForeColor = Theme.Text;
         }
 
         /// <summary>Fills the control with its parent's background, or its own without a parent.</summary>
