@@ -11,12 +11,12 @@ namespace lordeBex.Core
 	/// </summary>
 	public sealed class BgSetIni
 	{
+		readonly string path;
+
 		public BgSetIni(string path)
 		{
-			Path = path;
+			this.path = path;
 		}
-
-		public string Path { get; }
 
 		public string Host => Read("Host");
 		public string Nickname => Read("Nickname");
@@ -26,9 +26,9 @@ namespace lordeBex.Core
 		{
 			try
 			{
-				if (!File.Exists(Path))
+				if (!File.Exists(path))
 					return null;
-				var line = File.ReadAllLines(Path).FirstOrDefault(l => IsKey(l, key));
+				var line = File.ReadAllLines(path).FirstOrDefault(l => IsKey(l, key));
 				return line?.Substring(line.IndexOf('=') + 1).Trim();
 			}
 			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
@@ -45,13 +45,13 @@ namespace lordeBex.Core
 		{
 			try
 			{
-				var lines = File.Exists(Path) ? File.ReadAllLines(Path).ToList() : new List<string>();
+				var lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
 				var index = lines.FindIndex(l => IsKey(l, key));
 				if (index < 0)
 					lines.Add(key + "=" + value);
 				else
 					lines[index] = key + "=" + value;
-				File.WriteAllLines(Path, lines);
+				File.WriteAllLines(path, lines);
 				win32Error = 0;
 				return true;
 			}
