@@ -113,14 +113,14 @@ namespace lordeBex.Core
 		static IEnumerable<string> FindInInstalledPrograms()
 		{
 			var result = new List<string>();
-			var installLocations = new[]
+			var hives = new[]
 			{
 				RegistryHive.LocalMachine, RegistryHive.CurrentUser
 			};
 			// Both views are read, since a 32-bit installer's uninstall entry sits in the 32-bit
 			// view on a 64-bit system.
 			var views = new[] { RegistryView.Registry32, RegistryView.Registry64 };
-			foreach (var hive in installLocations)
+			foreach (var hive in hives)
 			{
 				foreach (var view in views)
 				{
