@@ -25,7 +25,7 @@ namespace lordeBex.Core
 			try
 			{
 				return !string.IsNullOrWhiteSpace(directory)
-					&& (File.Exists(Path.Combine(directory, "iw4mp.exe"))
+					&& (File.Exists(Path.Combine(directory, GameStart.MultiplayerExe))
 						|| GameExecutable.LegacyNames(GameExeKind.Multiplayer).Any(
 							name => File.Exists(Path.Combine(directory, name))));
 			}
