@@ -59,8 +59,8 @@ namespace lordeBex.Tests
 			var nothing = await HostCheck.CheckAsync(" 127.0.0.1 ", TempFolder.FreePort(), HostCheck.DefaultTimeout);
 			Assert.Equal(HostCheckStatus.Unreachable, nothing.Status);
 			Assert.StartsWith("Nothing answers", nothing.Message);
-			Assert.Equal(HostCheckStatus.NoHost, (await HostCheck.CheckAsync(" ", 3076, HostCheck.DefaultTimeout)).Status);
-			var ipv6 = await HostCheck.CheckAsync("::1", 3076, HostCheck.DefaultTimeout);
+			Assert.Equal(HostCheckStatus.NoHost, (await HostCheck.CheckAsync(" ", LanHost.ServicePort, HostCheck.DefaultTimeout)).Status);
+			var ipv6 = await HostCheck.CheckAsync("::1", LanHost.ServicePort, HostCheck.DefaultTimeout);
 			Assert.Equal(HostCheckStatus.Unreachable, ipv6.Status);
 			Assert.Equal("Not an IPv4 address", ipv6.Summary);
 		}
@@ -86,7 +86,7 @@ namespace lordeBex.Tests
 		{
 			Assert.Equal(PlayerCheckStatus.Unknown,
 				(await PlayerCheck.CheckAsync("127.0.0.1", TempFolder.FreePort(), 1, PlayerCheck.DefaultTimeout)).Status);
-			Assert.Equal(PlayerCheckStatus.Unknown, (await PlayerCheck.CheckAsync("", 3076, 1, PlayerCheck.DefaultTimeout)).Status);
+			Assert.Equal(PlayerCheckStatus.Unknown, (await PlayerCheck.CheckAsync("", LanHost.ServicePort, 1, PlayerCheck.DefaultTimeout)).Status);
 
 			// A host that answers HELLO with a malformed frame.
 			var listener = new TcpListener(Loopback, 0);
